@@ -1,0 +1,12 @@
+using System.Security;
+
+namespace MyWays.Core
+{
+    public enum ParameterSources
+    {
+        Unknown,
+        Default,
+        XML,
+        RecordString
+    }
+}
