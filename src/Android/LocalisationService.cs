@@ -197,7 +197,7 @@ namespace MyWays.Android
             return StartCommandResult.Sticky;
         }
 
-        public override Android.OS.IBinder OnBind(Intent intent)
+        public override IBinder OnBind(Intent intent)
         {
             return new LocalisationServiceBinder(this);
         }
@@ -465,7 +465,7 @@ namespace MyWays.Android
             m_TransfertTimer.Enabled = false;
 
             bool l_ResetTmrsRequest = false;
-            double l_period = m_Parameters.TransfertPeriod * 60000; // ms par minute
+            double l_period = m_Parameters.TransfertPeriod * 1000; // ms par seconde
 
 
             if (m_NbTransfertRetry > 0 && m_NbTransfertRetry <= m_Parameters.TransfertNbRetry)
