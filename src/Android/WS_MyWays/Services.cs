@@ -16,7 +16,7 @@ namespace MyWays.Android.WS_MyWays {
     public class Services : System.Web.Services.Protocols.SoapHttpClientProtocol {
         
         public Services() {
-            this.Url = "http://203.0.113.10:5453/MyWays_WS/MyWaysServices.asmx";
+            this.Url = System.Environment.GetEnvironmentVariable("MYWAYS_WS_URL") ?? "http://203.0.113.10:5453/MyWays_WS/MyWaysServices.asmx";
         }
         
         public Services(string url) {
