@@ -88,7 +88,10 @@ namespace MyWays.Android
                 {
                     DataTransfert(true);
                 }
-                m_TransfertTimer.Start();
+                else
+                {
+                    m_TransfertTimer.Start();
+                }
             };
         }
 
