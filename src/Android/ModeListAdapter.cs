@@ -1,47 +1,19 @@
 using System.Collections.Generic;
 
 using Android.App;
-using Android.Views;
-using Android.Widget;
 
 using MyWays.Core;
 
 namespace MyWays.Android
 {
     /// <summary>
-    /// Shows each mode's Text, one row per item in list order, so a row position indexes the list.
+    /// Rows show each mode's Text.
     /// </summary>
-    public class ModeListAdapter : BaseAdapter<ClassMode>
+    public class ModeListAdapter : TextListAdapter<ClassMode>
     {
-        private Activity m_Context;
-        private IList<ClassMode> m_Items;
-
         public ModeListAdapter(Activity i_Context, IList<ClassMode> i_Items)
+            : base(i_Context, i_Items, i_Mode => i_Mode.Text)
         {
-            m_Context = i_Context;
-            m_Items = i_Items;
-        }
-
-        public override ClassMode this[int position]
-        {
-            get { return m_Items[position]; }
-        }
-
-        public override int Count
-        {
-            get { return m_Items.Count; }
-        }
-
-        public override long GetItemId(int position)
-        {
-            return position;
-        }
-
-        public override View GetView(int position, View convertView, ViewGroup parent)
-        {
-            TextView l_Row = (convertView as TextView) ?? new TextView(m_Context);
-            l_Row.Text = m_Items[position].Text;
-            return l_Row;
         }
     }
 }
