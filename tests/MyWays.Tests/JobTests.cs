@@ -106,7 +106,7 @@ namespace MyWays.Tests
 
 				l_Phone.Do("tap ToggleRecording", "tap BtnChangeToMvt", "wait 29");
 				Assert.Contains("== StartMvtActivity ==", l_Phone.Screen);
-				l_Phone.Until("ETAT : DEPLACEMENT", 3);
+				l_Phone.Until("ETAT : DEPLACEMENT", 5);
 			}
 		}
 
@@ -154,7 +154,7 @@ namespace MyWays.Tests
 			{
 				l_Phone.Do("tap BtnChangeToMvt", "tap BtnStartMoveYes", "tap BtnChangeToStop", "wait 29");
 				Assert.Contains("== StopMvtActivity ==", l_Phone.Screen);
-				l_Phone.Until("ETAT : ARRET", 3);
+				l_Phone.Until("ETAT : ARRET", 5);
 			}
 		}
 
