@@ -67,6 +67,8 @@ namespace MyWays.Android
 		public LocalisationServiceBinder LocBinder { get; set; }
 		public bool isBound { get; set; }
 
+		LocServiceConnection m_LocServiceConnection;
+
 		
 		protected override void OnCreate(Bundle bundle)
 		{
@@ -77,10 +79,10 @@ namespace MyWays.Android
 			base.OnCreate(bundle);
 			SetContentView(Resource.Layout.AboutPage);
 
-			LocServiceConnection conn = new LocServiceConnection(this);
+			m_LocServiceConnection = new LocServiceConnection(this);
 			// Bind.AutoCreate starts the service if it is not running; the connection object fills
 			// LocBinder and isBound asynchronously, so nothing after this line may read LocBinder.
-			BindService(new Intent(this, typeof(LocalisationService)), conn, Bind.AutoCreate);
+			BindService(new Intent(this, typeof(LocalisationService)), m_LocServiceConnection, Bind.AutoCreate);
 
 			m_GsmManager = (TelephonyManager)GetSystemService(global::Android.Content.Context.TelephonyService);
 
@@ -169,6 +171,12 @@ namespace MyWays.Android
 			Refresh();
 		}
 
+		protected override void OnDestroy()
+		{
+			base.OnDestroy();
+			UnbindService(m_LocServiceConnection);
+		}
+
 
 		/// <summary>
 		/// Replaces the plain title text with a spannable copy underlined from index 0 to its full
@@ -206,15 +214,13 @@ namespace MyWays.Android
 				if(networkOperator.Length >= 5)
 				{
 					mcc = networkOperator.Substring(0, 3);
-					// Only two MNC digits are taken, so a six-character operator such as "310410"
-					// shows MNC "41"; a three-digit MNC would need Substring(3) instead.
-					mnc = networkOperator.Substring(3, 2);
+					// The MNC is the rest, two or three digits: "310410" shows MNC "410".
+					mnc = networkOperator.Substring(3);
 				}
 
-				// The direct cast throws InvalidCastException on a CDMA network, where
-				// CellLocation is not a GsmCellLocation; an "as" cast would be needed to fall back
-				// to "NaN".
-				GsmCellLocation cellLocation = (GsmCellLocation)m_GsmManager.CellLocation;
+				// On a CDMA network CellLocation is not a GsmCellLocation; the "as" cast then
+				// gives null and LAC and CID stay "NaN".
+				GsmCellLocation cellLocation = m_GsmManager.CellLocation as GsmCellLocation;
 				if(cellLocation != null)
 				{
 					cid = cellLocation.Cid.ToString();
@@ -235,9 +241,15 @@ namespace MyWays.Android
 			TxtAboutValueMNC.Text = mnc;
 			TxtAboutValueLAC.Text = lac;
 			TxtAboutValueCID.Text = cid;
-			// Unlike the record date below, this value is not checked against DateTime.MinValue
-			// and prints the raw minimum date before the first record.
-			TxtAboutValueLastCIDLoc.Text = LocBinder.Service.CurrentLoc.LocDate.ToString("dd/MM/yyyy HH:mm:ss");
+			// Like the record date below, the minimum date before the first record shows "NaN".
+			if(LocBinder.Service.CurrentLoc.LocDate != DateTime.MinValue)
+			{
+				TxtAboutValueLastCIDLoc.Text = LocBinder.Service.CurrentLoc.LocDate.ToString("dd/MM/yyyy HH:mm:ss");
+			}
+			else
+			{
+				TxtAboutValueLastCIDLoc.Text = "NaN";
+			}
 			TxtAboutValueLongitude.Text = GPSLongitude;
 			TxtAboutValueLatitude.Text = GPSLatitude;
 

@@ -41,6 +41,10 @@ namespace MyWays.Android
 		
 		public LocalisationServiceBinder LocBinder { get; set; }
 		public bool isBound { get; set; }
+
+		ActivityReceiver m_Receiver;
+		LocServiceConnection m_LocServiceConnection;
+		Timer m_Timer = new Timer();
 		
 		protected override void OnCreate (Bundle bundle)
 		{
@@ -52,11 +56,12 @@ namespace MyWays.Android
 
 			IntentFilter l_Filter = new IntentFilter();
 			l_Filter.AddAction("MyWays.ACTION_QUIT");
-			RegisterReceiver(new ActivityReceiver(), l_Filter);
+			m_Receiver = new ActivityReceiver();
+			RegisterReceiver(m_Receiver, l_Filter);
 		
-			LocServiceConnection l_Connection = new LocServiceConnection(this);
+			m_LocServiceConnection = new LocServiceConnection(this);
 			// Only bound, not started; the service itself is started by the main menu.
-			BindService (new Intent (this, typeof(LocalisationService)), l_Connection, Bind.AutoCreate);
+			BindService (new Intent (this, typeof(LocalisationService)), m_LocServiceConnection, Bind.AutoCreate);
 		
 			TextView l_Lbl = FindViewById<TextView>(Resource.Id.SiteLbl);
 			SpannableString l_SpannableString = new SpannableString(l_Lbl.Text);
@@ -64,25 +69,32 @@ namespace MyWays.Android
 			l_SpannableString.SetSpan(new UnderlineSpan(), 0, l_SpannableString.Length(), 0);
 			l_Lbl.TextFormatted = l_SpannableString;
 		
-			// After 5000 ms the disclaimer counts as accepted and the app moves to login.
+			// After 5000 ms the disclaimer counts as accepted and the app moves to login; leaving
+			// the screen before then stops the timer.
 			// System.Timers fires on a pool thread, and LocBinder is null if the bind has not
 			// completed by then.
-			Timer l_Timer = new Timer();
-			
-			l_Timer.Elapsed += (object sender, ElapsedEventArgs e) =>
+			m_Timer.Elapsed += (object sender, ElapsedEventArgs e) =>
 			{			
-				l_Timer.Stop ();
-				l_Timer.Enabled = false;
+				m_Timer.Stop ();
+				m_Timer.Enabled = false;
 				LocBinder.Service.DisclaimerAccepted = true;
 				StartActivity(typeof(SelectLoginRegisterActivity));
 				Finish();
             };
            
 			// AutoReset off makes the timer fire once.
-			l_Timer.AutoReset = false;
-            l_Timer.Interval = 5000;
-            l_Timer.Enabled = true;
-            l_Timer.Start();
+			m_Timer.AutoReset = false;
+            m_Timer.Interval = 5000;
+            m_Timer.Enabled = true;
+            m_Timer.Start();
+		}
+
+		protected override void OnDestroy()
+		{
+			base.OnDestroy();
+			m_Timer.Stop();
+			UnregisterReceiver(m_Receiver);
+			UnbindService(m_LocServiceConnection);
 		}
 		
 		class LocServiceConnection : Java.Lang.Object, IServiceConnection

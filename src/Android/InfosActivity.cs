@@ -53,6 +53,8 @@ namespace MyWays.Android
         public LocalisationServiceBinder LocBinder { get; set; }
 
         public bool isBound { get; set; }
+
+        private LocServiceConnection m_LocServiceConnection;
         #endregion
 
         #region INTERNAL_CLASSES
@@ -92,14 +94,14 @@ namespace MyWays.Android
             SetContentView(Resource.Layout.Infos);
 
             #region SERVICE_BINDER
-            LocServiceConnection sc = new LocServiceConnection(this);
+            m_LocServiceConnection = new LocServiceConnection(this);
 
             // binds to the existing LocationService, or creates it if it doesn't exist                                                                        
 
             // create service if doesn't exist
             // bind it and update activity if done
             Intent locationServiceIntent = new Intent(this, typeof(LocalisationService));
-            this.BindService(locationServiceIntent, sc, Bind.AutoCreate);
+            this.BindService(locationServiceIntent, m_LocServiceConnection, Bind.AutoCreate);
             #endregion
 
             #region UI_VIEW
@@ -154,6 +156,12 @@ namespace MyWays.Android
             
         }
 
+        protected override void OnDestroy()
+        {
+            base.OnDestroy();
+            this.UnbindService(m_LocServiceConnection);
+        }
+
         /// <summary>
         /// Requires LocBinder to be set. It is called from OnServiceConnected.
         /// </summary>
@@ -177,8 +185,8 @@ namespace MyWays.Android
             TxtInfosStartTime.Text = LocBinder.Service.CurrentDep.Start.ToString("HH:mm:ss");
             // Elapsed time since CurrentDep.Start, measured against local time.
             TimeSpan Duration = Tools.CurrentLocalDateTime() - LocBinder.Service.CurrentDep.Start;
-            // Hours excludes whole days: 1 day, 2 h, 5 min, 3 s shows "2H 05Mn 03s".
-            TxtInfosDuration.Text = Duration.Hours.ToString() + "H " + Duration.Minutes.ToString("00")  + "Mn " + Duration.Seconds.ToString("00") + "s" ;
+            // Hours counts whole days too: 1 day, 2 h, 5 min, 3 s shows "26H 05Mn 03s".
+            TxtInfosDuration.Text = ((int)Duration.TotalHours).ToString() + "H " + Duration.Minutes.ToString("00")  + "Mn " + Duration.Seconds.ToString("00") + "s" ;
             // Once a destination motif is set it is shown. Until then the origin motif is shown.
             if (LocBinder.Service.CurrentDep.DestMotifCode != Constants.MOTIF_UNDEFINED)
             {

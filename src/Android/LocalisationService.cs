@@ -162,7 +162,7 @@ namespace MyWays.Android
             if (l_tmp == "")
             {
                 System.Xml.XmlDocument l_XDoc = new System.Xml.XmlDocument();
-                l_XDoc.Load(Assets.Open("DefaultParams.xml"));
+                using (System.IO.Stream l_Stream = Assets.Open("DefaultParams.xml")) { l_XDoc.Load(l_Stream); }
                 m_Parameters.Load(l_XDoc);
 
                 m_ParamRecordEditor.PutString("Params", m_Parameters.ToString());
@@ -179,10 +179,10 @@ namespace MyWays.Android
             m_CurrentAutoTransfertRetryPeriod = m_Parameters.TransfertRetryPeriod;
 
             System.Xml.XmlDocument l_XDocModes = new System.Xml.XmlDocument();
-            l_XDocModes.Load(Assets.Open("Modes.xml"));
+            using (System.IO.Stream l_Stream = Assets.Open("Modes.xml")) { l_XDocModes.Load(l_Stream); }
 
             System.Xml.XmlDocument l_XDocMotifs = new System.Xml.XmlDocument();
-            l_XDocMotifs.Load(Assets.Open("Motifs.xml"));
+            using (System.IO.Stream l_Stream = Assets.Open("Motifs.xml")) { l_XDocMotifs.Load(l_Stream); }
 
             References.Init(l_XDocModes, l_XDocMotifs);
 
@@ -366,8 +366,11 @@ namespace MyWays.Android
 
         public void ResetRecordLoc()
         {
-            m_LocRecordEditor.PutString("Localisation", "");
-            m_LocRecordEditor.Commit();
+            lock (m_LocRecordEditor)
+            {
+                m_LocRecordEditor.PutString("Localisation", "");
+                m_LocRecordEditor.Commit();
+            }
         }
         public string GetRecordLoc()
         {
@@ -411,7 +414,13 @@ namespace MyWays.Android
                 string l_TransfertDta = GetRecordLoc();
                 if (l_WS.TRANSFERT(m_Parameters.ToString(), l_TransfertDta))
                 {
-                    ResetRecordLoc();
+                    // seuls les enregistrements envoyés sont retirés, ceux ajoutés pendant le transfert restent
+                    lock (m_LocRecordEditor)
+                    {
+                        string l_Records = GetRecordLoc();
+                        m_LocRecordEditor.PutString("Localisation", l_Records.StartsWith(l_TransfertDta) ? l_Records.Substring(l_TransfertDta.Length) : l_Records);
+                        m_LocRecordEditor.Commit();
+                    }
 
                     LastSuccessfullTranfertDate = l_Now; 
                     UncessfullTransfertCount=0;
@@ -448,8 +457,11 @@ namespace MyWays.Android
         }
         private void AddLocRecord(string i_Record)
         {
-            m_LocRecordEditor.PutString("Localisation", m_LocRecorder.GetString("Localisation", "") + i_Record + "\r\n");
-            m_LocRecordEditor.Commit();
+            lock (m_LocRecordEditor)
+            {
+                m_LocRecordEditor.PutString("Localisation", m_LocRecorder.GetString("Localisation", "") + i_Record + "\r\n");
+                m_LocRecordEditor.Commit();
+            }
         }
 
         #region "gestion des timers"
@@ -555,13 +567,13 @@ namespace MyWays.Android
                 if (l_netWorkOperator.Length >= 5)
                 {
                     l_Loc.MCC = l_netWorkOperator.Substring(0, 3);
-                    l_Loc.MNC = l_netWorkOperator.Substring(3, 2);
+                    l_Loc.MNC = l_netWorkOperator.Substring(3);
                 }
                 else
                     o_CIDState = false;
 
 
-                GsmCellLocation l_cellLocation = (GsmCellLocation)m_GsmManager.CellLocation;
+                GsmCellLocation l_cellLocation = m_GsmManager.CellLocation as GsmCellLocation;
                 if (l_cellLocation != null)
                 {
                     l_Loc.CID = l_cellLocation.Cid.ToString(); //id of the base station

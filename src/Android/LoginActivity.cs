@@ -25,6 +25,9 @@ namespace MyWays.Android
         public LocalisationServiceBinder LocBinder { get; set; }
         public bool isBound { get; set; }
 
+        private ActivityReceiver m_Receiver;
+        private LocServiceConnection m_LocServiceConnection;
+
         /// <summary>
         /// The web call runs in DoInBackground on a worker thread. OnPreExecute and OnPostExecute
         /// run on the UI thread.
@@ -103,13 +106,13 @@ namespace MyWays.Android
                     }
 
                     // fini !! 
+                    m_Progress.Dismiss();
                     m_context.Finish();
                 }
                 else
                 {
-                    // The dialog is hidden only on failure. On success the activity finishes
-                    // instead.
-                    m_Progress.Hide();
+                    // The dialog is dismissed on failure too; each retry shows a new one.
+                    m_Progress.Dismiss();
                     m_context.TxtAuthError.Text = m_Result + "\r\n Veuillez réessayer\r\n";
                     m_context.TxtAuthError.Visibility = ViewStates.Visible;
                 }
@@ -177,19 +180,20 @@ namespace MyWays.Android
             var filter = new IntentFilter();
             // Broadcasting MyWays.ACTION_QUIT closes this screen.
             filter.AddAction("MyWays.ACTION_QUIT");
-            RegisterReceiver(new ActivityReceiver(), filter);
+            m_Receiver = new ActivityReceiver();
+            RegisterReceiver(m_Receiver, filter);
 
             #endregion
 
             #region SERVICE_BINDER
-            LocServiceConnection sc = new LocServiceConnection(this);
+            m_LocServiceConnection = new LocServiceConnection(this);
 
             // binds to the existing LocationService, or creates it if it doesn't exist                                                                        
 
             // create service if doesn't exist
             // bind it and update activity if done
             Intent locationServiceIntent = new Intent(this, typeof(LocalisationService));
-            this.BindService(locationServiceIntent, sc, Bind.AutoCreate);
+            this.BindService(locationServiceIntent, m_LocServiceConnection, Bind.AutoCreate);
             #endregion
 
             #region UI_VIEW
@@ -224,6 +228,13 @@ namespace MyWays.Android
         {
             base.OnResume();
 
+        }
+
+        protected override void OnDestroy()
+        {
+            base.OnDestroy();
+            UnregisterReceiver(m_Receiver);
+            this.UnbindService(m_LocServiceConnection);
         }
 
     }

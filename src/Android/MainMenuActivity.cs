@@ -87,6 +87,7 @@ namespace MyWays.Android
 		public bool isBound { get; set; }
 		
 		LocServiceConnection m_LocServiceConnection;
+		ActivityReceiver m_Receiver;
 		
 		/// <summary>
 		/// Stores the binder on the activity; LocBinder stays null until OnServiceConnected runs,
@@ -139,7 +140,8 @@ namespace MyWays.Android
 			IntentFilter l_Filter = new IntentFilter();
 			l_Filter.AddAction("MyWays.ACTION_QUIT");
 			l_Filter.AddAction("MyWays.ACTION_MAIN_REFRESH");
-			RegisterReceiver(new ActivityReceiver(), l_Filter);
+			m_Receiver = new ActivityReceiver();
+			RegisterReceiver(m_Receiver, l_Filter);
 			
 			QuitEnabled = false;
 			var l_ServiceIntent = new Intent(this, typeof(LocalisationService));
@@ -154,6 +156,9 @@ namespace MyWays.Android
 
 			BtnChangeToMvt = FindViewById<Button>(Resource.Id.BtnChangeToMvt);
 			BtnChangeToMvt.Click += (sender, e) => { 
+				// A tap before the service has connected is ignored.
+				if(!isBound)
+					return;
 				// Starting a trip turns recording on first, so the trip is tracked even if the
 				// user had switched it off.
 				if(!ToggleRecording.Checked)
@@ -183,6 +188,8 @@ namespace MyWays.Android
 			// Turning recording off while a trip is in progress ends that trip by switching to the
 			// no-trip mode.
 			ToggleRecording.CheckedChange += (sender, e) => { 
+				if(!isBound)
+					return;
 				LocBinder.Service.RecordingEnabled = ToggleRecording.Checked;
 				if(!ToggleRecording.Checked && LocBinder.Service.CurrentTrip.Mode != Constants.MODE_NO_DEP)
 				{
@@ -226,6 +233,8 @@ namespace MyWays.Android
 		protected override void OnDestroy()
 		{
 			base.OnDestroy();
+			UnregisterReceiver(m_Receiver);
+			UnbindService(m_LocServiceConnection);
 		}
 		
 		/// <summary>

@@ -45,6 +45,7 @@ namespace MyWays.Android
 		private Button m_BtnAbout;
 		private Button m_BtnBack;
 		private Button m_BtnQuit;
+		private ActivityReceiver m_Receiver;
 
 		protected override void OnCreate(Bundle bundle)
 		{
@@ -56,7 +57,8 @@ namespace MyWays.Android
 
 			IntentFilter l_Filter = new IntentFilter();
 			l_Filter.AddAction("MyWays.ACTION_QUIT");
-			RegisterReceiver(new ActivityReceiver(), l_Filter);
+			m_Receiver = new ActivityReceiver();
+			RegisterReceiver(m_Receiver, l_Filter);
 			
 			m_BtnTransfert = (Button)FindViewById(Resource.Id.ButtonTransfert);
 			if(m_BtnTransfert != null)
@@ -113,6 +115,12 @@ namespace MyWays.Android
 		protected override void OnResume()
 		{
 			base.OnResume();
+		}
+
+		protected override void OnDestroy()
+		{
+			base.OnDestroy();
+			UnregisterReceiver(m_Receiver);
 		}
 	}
 }

@@ -33,6 +33,7 @@ namespace MyWays.Android
         private Button      BtnParamValid = null;
         private ToggleButton ToggleMvtAlert = null;
         private ToggleButton ToggleTransfertAuto = null;
+        private LocServiceConnection m_LocServiceConnection = null;
 
         protected override void OnCreate(Bundle bundle)
         {
@@ -46,10 +47,10 @@ namespace MyWays.Android
             SetContentView( Resource.Layout.Parameters );
 
             // Binding to Localisation Service (because of start after boot and to share state)
-            LocServiceConnection locServiceConnection = new LocServiceConnection( this );
+            m_LocServiceConnection = new LocServiceConnection( this );
             // Binding is asynchronous, so LocBinder stays null until OnServiceConnected runs.
             // AutoCreate starts the service if it is not already running.
-            BindService( new Intent( this, typeof(LocalisationService) ), locServiceConnection, global::Android.Content.Bind.AutoCreate ); 
+            BindService( new Intent( this, typeof(LocalisationService) ), m_LocServiceConnection, global::Android.Content.Bind.AutoCreate ); 
 
             TxtParamLogin = FindViewById<TextView>( Resource.Id.txtParamLogin );
 
@@ -76,6 +77,9 @@ namespace MyWays.Android
             BtnParamValid = FindViewById<Button>( Resource.Id.BtnValid );
             BtnParamValid.Click += delegate  
             {
+                // Nothing is written before the service has connected and filled the fields.
+                if ( !isBound ) { return; }
+
                 Int32 test;
 
                 // Zero stands for blank or non-numeric text and leaves the stored value alone, so
@@ -132,6 +136,11 @@ namespace MyWays.Android
         protected override void OnResume()
         {
             base.OnResume();
+        }
+        protected override void OnDestroy()
+        {
+            base.OnDestroy();
+            UnbindService( m_LocServiceConnection );
         }
         /// <summary>
         /// Called from OnServiceConnected, so LocBinder is set by then. It overwrites whatever is

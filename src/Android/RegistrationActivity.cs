@@ -31,6 +31,7 @@ namespace MyWays.Android
         Button BtnValid, BtnCancel;
         public LocalisationServiceBinder LocBinder { get; set; }
         public bool isBound { get; set; }
+        LocServiceConnection m_LocConnection;
 
         //-------------------------------------------------------------------------------------------------------------------------
         protected override void OnCreate(Bundle bundle)
@@ -42,8 +43,8 @@ namespace MyWays.Android
             // Establish view from .axml file
             SetContentView(Resource.Layout.Registration);
 
-            LocServiceConnection l_LocConnection = new LocServiceConnection(this);
-            BindService(new Intent(this, typeof(LocalisationService)), l_LocConnection, Bind.AutoCreate);
+            m_LocConnection = new LocServiceConnection(this);
+            BindService(new Intent(this, typeof(LocalisationService)), m_LocConnection, Bind.AutoCreate);
 
             InpLogin = FindViewById<EditText>(Resource.Id.INP_LOGIN);
             InpLogin.EditorAction += (sender, e) =>
@@ -133,6 +134,13 @@ namespace MyWays.Android
             {
                 Finish();
             };
+        }
+
+        //-------------------------------------------------------------------------------------------------------------------------
+        protected override void OnDestroy()
+        {
+            base.OnDestroy();
+            UnbindService(m_LocConnection);
         }
 
         //-------------------------------------------------------------------------------------------------------------------------
@@ -256,11 +264,12 @@ namespace MyWays.Android
                         m_context.LocBinder.Service.RecordLogin(m_Login, m_Password);
                         m_context.StartActivity(typeof(RegistrationDisclaimerACtivity));
                     }
+                    m_Progress.Dismiss();
                     m_context.Finish();
                 }
                 else
                 {
-                    m_Progress.Hide();
+                    m_Progress.Dismiss();
                     m_context.TxtError.Text = m_Result + "\r\n" + " Veuillez réessayer" + "\r\n"; ;
                     m_context.TxtError.Visibility = ViewStates.Visible;
                 }
@@ -271,7 +280,7 @@ namespace MyWays.Android
             {
                 try
                 {
-                    Regex l_EmailRegex = new Regex(@"[\w-]+@([\w-]+\.)+[\w-]+");
+                    Regex l_EmailRegex = new Regex(@"^[\w-]+([.+][\w-]+)*@([\w-]+\.)+[\w-]+$");
                     return l_EmailRegex.IsMatch(i_Address);
                 }
                 catch

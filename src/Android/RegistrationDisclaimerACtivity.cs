@@ -16,6 +16,8 @@ namespace MyWays.Android
     [Activity(Label = "MyWays", Icon = "@drawable/icon", ScreenOrientation = ScreenOrientation.Portrait)]
     public class RegistrationDisclaimerACtivity : Activity
     {
+        private System.Timers.Timer m_Timer = new System.Timers.Timer();
+
         protected override void OnCreate(Bundle bundle)
         {
             RequestWindowFeature(WindowFeatures.NoTitle);
@@ -31,21 +33,26 @@ namespace MyWays.Android
             l_TmpMessage.SetSpan(new UnderlineSpan(), 0, l_TmpMessage.Length(), 0);
             l_TxtClic.TextFormatted = l_TmpMessage;
 
-            System.Timers.Timer l_Timer = new System.Timers.Timer();
-
             // Hook up an event handler for the Elapsed event
-            l_Timer.Elapsed += (object sender, System.Timers.ElapsedEventArgs e) =>
+            m_Timer.Elapsed += (object sender, System.Timers.ElapsedEventArgs e) =>
             {
-                l_Timer.Stop();
-                l_Timer.Enabled = false;
+                m_Timer.Stop();
+                m_Timer.Enabled = false;
                 StartActivity(typeof(MainMenuActivity));
                 Finish();
             };
 
-            l_Timer.AutoReset = false;
-            l_Timer.Interval = 5000;        // Sleep until elapsed event
-            l_Timer.Enabled = true;
-            l_Timer.Start();
+            m_Timer.AutoReset = false;
+            m_Timer.Interval = 5000;        // Sleep until elapsed event
+            m_Timer.Enabled = true;
+            m_Timer.Start();
+        }
+
+        // Leaving the screen before the delay cancels the move to the main menu.
+        protected override void OnDestroy()
+        {
+            base.OnDestroy();
+            m_Timer.Stop();
         }
     }
 }

@@ -20,6 +20,7 @@ namespace MyWays.Android
         private Button m_BtnRegister;
         private Button m_BtnConnect;
         private Button m_BtnBack;
+        private LocServiceConnection m_LocServiceConnection;
 
 
         protected override void OnCreate(Bundle bundle)
@@ -32,9 +33,9 @@ namespace MyWays.Android
             SetContentView( Resource.Layout.SelectLogOrRegister );
 
             // Binding to Localisation Service (because of start after boot and to share state)
-            LocServiceConnection locServiceConnection = new LocServiceConnection( this );
+            m_LocServiceConnection = new LocServiceConnection( this );
             // Binding is asynchronous, so Refresh waits for OnServiceConnected.
-            BindService( new Intent( this, typeof(LocalisationService) ), locServiceConnection, global::Android.Content.Bind.AutoCreate ); 
+            BindService( new Intent( this, typeof(LocalisationService) ), m_LocServiceConnection, global::Android.Content.Bind.AutoCreate ); 
 
             m_BtnRegister = FindViewById<Button>( Resource.Id.BtnRegister );
             // Neither button finishes this screen, so Back from those screens returns here.
@@ -49,6 +50,11 @@ namespace MyWays.Android
         protected override void OnResume()
         {
             base.OnResume();
+        }
+        protected override void OnDestroy()
+        {
+            base.OnDestroy();
+            UnbindService( m_LocServiceConnection );
         }
         /// <summary>
         /// Hides Back while the stored login is blank (whitespace only counts as blank), so the

@@ -18,17 +18,20 @@ namespace MyWays.Android
     {
         private ListView m_ModesList;
         /// <summary>
-        /// One-shot timer. Every exit path stops and closes it, so a click and the timeout cannot
-        /// both apply a mode.
+        /// One-shot timer. Every exit path, Back included, stops it, and m_Validated lets only the
+        /// first of a click and the timeout apply a mode.
         /// </summary>
         private System.Timers.Timer m_AutoValidTimer = new System.Timers.Timer();
+        private bool m_Validated = false;
 
         public LocalisationServiceBinder LocBinder { get; set; }
         public bool isBound { get; set; }
 
+        private LocServiceConnection m_LocServiceConnection;
+
         /// <summary>
-        /// Receives the service binder. LocBinder stays null until OnServiceConnected runs, so the
-        /// handlers below depend on the bind having completed.
+        /// Receives the service binder. LocBinder stays null until OnServiceConnected runs, so a
+        /// click before the bind has completed is ignored.
         /// </summary>
         private class LocServiceConnection : Java.Lang.Object, IServiceConnection
         {
@@ -64,7 +67,7 @@ namespace MyWays.Android
             SetContentView(Resource.Layout.SelectModes);
 
             
-            LocServiceConnection sc = new LocServiceConnection(this);
+            m_LocServiceConnection = new LocServiceConnection(this);
 
             // binds to the existing LocationService, or creates it if it doesn't exist                                                                        
 
@@ -73,7 +76,7 @@ namespace MyWays.Android
             Intent locationServiceIntent = new Intent(this, typeof(LocalisationService));
             // AutoCreate starts the service if it is not running, so the screen can open before
             // any other component has started it.
-            this.BindService(locationServiceIntent, sc, Bind.AutoCreate);
+            this.BindService(locationServiceIntent, m_LocServiceConnection, Bind.AutoCreate);
 
             #region UI_VIEW
             m_ModesList = FindViewById<ListView>(Resource.Id.LstModes);
@@ -85,6 +88,8 @@ namespace MyWays.Android
 
             m_ModesList.ItemClick += delegate(object sender, AdapterView.ItemClickEventArgs e)
             {
+                if (!isBound) { return; }
+                lock (m_AutoValidTimer) { if (m_Validated) { return; } m_Validated = true; }
 
                 // kill the autovalid timer
                 m_AutoValidTimer.Stop();
@@ -104,6 +109,8 @@ namespace MyWays.Android
             // System.Timers raises Elapsed on a thread-pool thread, not the UI thread.
             m_AutoValidTimer.Elapsed += delegate(object sender, System.Timers.ElapsedEventArgs e)
             {
+                lock (m_AutoValidTimer) { if (m_Validated) { return; } m_Validated = true; }
+
                 // kill the autovalid timer
                 m_AutoValidTimer.Stop();
                 m_AutoValidTimer.Enabled = false;
@@ -162,6 +169,13 @@ namespace MyWays.Android
 
             // met à jours la liste 
             m_ModesList.Adapter = new ModeListAdapter(this, References.ModesList);
+        }
+
+        protected override void OnDestroy()
+        {
+            base.OnDestroy();
+            m_AutoValidTimer.Stop();
+            this.UnbindService(m_LocServiceConnection);
         }
     }
 }

@@ -20,12 +20,16 @@ namespace MyWays.Android
 		
 		/// <summary>
 		/// Selection timer: if no purpose is picked within AUTO_VALID_DELAY, a running trip is
-		/// closed without a destination.
+		/// closed without a destination. Back stops it, and m_Validated lets only the first of a
+		/// pick and the timeout close the trip.
 		/// </summary>
 		private System.Timers.Timer m_AutoValidTimer = new System.Timers.Timer();
+		private bool m_Validated = false;
 
 		public LocalisationServiceBinder LocBinder { get; set; }
 		public bool isBound { get; set; }
+
+		LocServiceConnection m_LocServiceConnection;
 		
 		protected override void OnCreate(Bundle bundle)
 		{
@@ -37,8 +41,8 @@ namespace MyWays.Android
 			// Create your application here
 			SetContentView(Resource.Layout.SelectMotif);
 			
-			LocServiceConnection l_Connection = new LocServiceConnection(this);
-			BindService (new Intent (this, typeof(LocalisationService)), l_Connection, Bind.AutoCreate);
+			m_LocServiceConnection = new LocServiceConnection(this);
+			BindService (new Intent (this, typeof(LocalisationService)), m_LocServiceConnection, Bind.AutoCreate);
 			
 			m_Title = FindViewById<TextView>(Resource.Id.TextHeader);
 			m_Title.Text = "Veuillez renseigner votre destination";
@@ -46,6 +50,10 @@ namespace MyWays.Android
 			m_MotifsList = FindViewById<ListView>(Resource.Id.ListMotifs);
 			m_MotifsList.ItemClick += (sender, e) => 
 			{ 
+				// A pick before the service has connected is ignored.
+				if(!isBound)
+					return;
+				lock(m_AutoValidTimer) { if(m_Validated) return; m_Validated = true; }
 				// Cancels the automatic validation so it cannot also close the trip after a manual
 				// choice.
 				m_AutoValidTimer.Stop();
@@ -82,6 +90,7 @@ namespace MyWays.Android
 			
 			m_AutoValidTimer.Elapsed += (object sender, System.Timers.ElapsedEventArgs e) =>
 			{			
+				lock(m_AutoValidTimer) { if(m_Validated) return; m_Validated = true; }
 				m_AutoValidTimer.Stop ();
 				m_AutoValidTimer.Enabled = false;
 				m_AutoValidTimer.Close ();
@@ -109,6 +118,13 @@ namespace MyWays.Android
 		protected override void OnResume()
 		{
 			base.OnResume();
+		}
+
+		protected override void OnDestroy()
+		{
+			base.OnDestroy();
+			m_AutoValidTimer.Stop();
+			UnbindService(m_LocServiceConnection);
 		}
 
 		class LocServiceConnection : Java.Lang.Object, IServiceConnection

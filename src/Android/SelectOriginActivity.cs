@@ -22,6 +22,7 @@ namespace MyWays.Android
         public  bool isBound { get; set; }
         private  ListView m_MotifsList; 
         private TextView m_Title;
+        private LocServiceConnection m_LocServiceConnection;
 
         protected override void OnCreate(Bundle bundle)
         {
@@ -36,9 +37,10 @@ namespace MyWays.Android
             SetContentView ( Resource.Layout.SelectOrigin);
 
             // Binding to Localisation Service (because of start after boot and to share state)
-            LocServiceConnection locServiceConnection = new LocServiceConnection ( this );
-            // Asynchronous bind: LocBinder is assigned only in OnServiceConnected.
-            BindService ( new Intent ( this, typeof ( LocalisationService ) ) , locServiceConnection,  global::Android.Content.Bind.AutoCreate ); 
+            m_LocServiceConnection = new LocServiceConnection ( this );
+            // Asynchronous bind: LocBinder is assigned only in OnServiceConnected, and a tap before
+            // then is ignored.
+            BindService ( new Intent ( this, typeof ( LocalisationService ) ) , m_LocServiceConnection,  global::Android.Content.Bind.AutoCreate ); 
 
             // Find origin list view
             m_Title = FindViewById<TextView>( Resource.Id.textViewTitle ); 
@@ -50,6 +52,8 @@ namespace MyWays.Android
             // rows and codes line up.
             m_MotifsList.ItemClick += delegate (object sender, AdapterView.ItemClickEventArgs e)
             {
+                if ( !isBound ) { return; }
+
                 // Vibrate
                 global::Android.OS.Vibrator v = (global::Android.OS.Vibrator) GetSystemService(  Context.VibratorService );
                 // A 100 ms vibration confirms the tap.
@@ -70,6 +74,11 @@ namespace MyWays.Android
         protected override void OnResume()
         {
             base.OnResume();
+        }
+        protected override void OnDestroy()
+        {
+            base.OnDestroy();
+            UnbindService ( m_LocServiceConnection );
         }
         private class LocServiceConnection : Java.Lang.Object, IServiceConnection
         {

@@ -20,12 +20,16 @@ namespace MyWays.Android
         private Button BtnNo;
 
         /// <summary>
-        /// One-shot timer. Each button stops and closes it so the timeout cannot also fire.
+        /// One-shot timer. Each button and Back stop it, and m_Validated lets only the first of a
+        /// button and the timeout act.
         /// </summary>
         private System.Timers.Timer m_AutoValidTimer = new System.Timers.Timer();
+        private bool m_Validated = false;
 
         public LocalisationServiceBinder LocBinder { get; set; }
         public bool isBound { get; set; }
+
+        private LocServiceConnection m_LocServiceConnection;
 
         private class LocServiceConnection : Java.Lang.Object, IServiceConnection
         {
@@ -58,9 +62,9 @@ namespace MyWays.Android
             base.OnCreate(bundle);
             SetContentView(Resource.Layout.StartMvt);
 
-            LocServiceConnection sc = new LocServiceConnection(this);
+            m_LocServiceConnection = new LocServiceConnection(this);
             Intent locationServiceIntent = new Intent(this, typeof(LocalisationService));
-            this.BindService(locationServiceIntent, sc, Bind.AutoCreate);
+            this.BindService(locationServiceIntent, m_LocServiceConnection, Bind.AutoCreate);
 
             #region UI_VIEW
 
@@ -73,6 +77,9 @@ namespace MyWays.Android
 
             BtnYes.Click += delegate
             {
+                // A tap before the service has connected is ignored.
+                if (!isBound) { return; }
+                lock (m_AutoValidTimer) { if (m_Validated) { return; } m_Validated = true; }
                 // kill the autovalid timer
                 m_AutoValidTimer.Stop();
                 m_AutoValidTimer.Enabled = false;
@@ -88,6 +95,7 @@ namespace MyWays.Android
             // No closes the screen and leaves the service state unchanged.
             BtnNo.Click += delegate
             {
+                lock (m_AutoValidTimer) { if (m_Validated) { return; } m_Validated = true; }
                 // kill the autovalid timer
                 m_AutoValidTimer.Stop();
                 m_AutoValidTimer.Enabled = false;
@@ -100,6 +108,7 @@ namespace MyWays.Android
             // movement.
             m_AutoValidTimer.Elapsed += delegate(object sender, System.Timers.ElapsedEventArgs e)
             {
+                lock (m_AutoValidTimer) { if (m_Validated) { return; } m_Validated = true; }
                 // kill the autovalid timer
                 m_AutoValidTimer.Stop();
                 m_AutoValidTimer.Enabled = false;
@@ -118,6 +127,13 @@ namespace MyWays.Android
 
             m_AutoValidTimer.Start();
             #endregion
+        }
+
+        protected override void OnDestroy()
+        {
+            base.OnDestroy();
+            m_AutoValidTimer.Stop();
+            this.UnbindService(m_LocServiceConnection);
         }
 
     }

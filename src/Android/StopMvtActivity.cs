@@ -23,13 +23,17 @@ namespace MyWays.Android
         private Button BtnWaitingCorrespondance;
 
         /// <summary>
-        /// One-shot timer. Each button stops and closes it so the timeout cannot also act.
+        /// One-shot timer. Each button and Back stop it, and m_Validated lets only the first of a
+        /// button and the timeout act.
         /// </summary>
         private System.Timers.Timer m_AutoValidTimer = new System.Timers.Timer();
+        private bool m_Validated = false;
 
         public LocalisationServiceBinder LocBinder { get; set; }
 
         public bool isBound { get; set; }
+
+        private LocServiceConnection m_LocServiceConnection;
 
         private class LocServiceConnection : Java.Lang.Object, IServiceConnection
         {
@@ -64,9 +68,9 @@ namespace MyWays.Android
             base.OnCreate(bundle);
             SetContentView(Resource.Layout.StopMvt);
 
-            LocServiceConnection sc = new LocServiceConnection(this);
+            m_LocServiceConnection = new LocServiceConnection(this);
             Intent locationServiceIntent = new Intent(this, typeof(LocalisationService));
-            this.BindService(locationServiceIntent, sc, Bind.AutoCreate);
+            this.BindService(locationServiceIntent, m_LocServiceConnection, Bind.AutoCreate);
 
             #region UI_VIEW
 
@@ -82,6 +86,9 @@ namespace MyWays.Android
             // the motif screen.
             BtnArrived.Click += delegate
             {
+                // A tap before the service has connected is ignored.
+                if (!isBound) { return; }
+                lock (m_AutoValidTimer) { if (m_Validated) { return; } m_Validated = true; }
                 // kill the autovalid timer
                 m_AutoValidTimer.Stop();
                 m_AutoValidTimer.Enabled = false;
@@ -98,6 +105,7 @@ namespace MyWays.Android
             // The movement continues. Nothing in the service changes.
             BtnMoveAgain.Click += delegate
             {
+                lock (m_AutoValidTimer) { if (m_Validated) { return; } m_Validated = true; }
                 // kill the autovalid timer
                 m_AutoValidTimer.Stop();
                 m_AutoValidTimer.Enabled = false;
@@ -108,6 +116,8 @@ namespace MyWays.Android
 
             BtnChgMode.Click += delegate
             {
+                if (!isBound) { return; }
+                lock (m_AutoValidTimer) { if (m_Validated) { return; } m_Validated = true; }
 
                 // kill the autovalid timer
                 m_AutoValidTimer.Stop();
@@ -140,6 +150,8 @@ namespace MyWays.Android
 
             BtnWaitingCorrespondance.Click += delegate
             {
+                if (!isBound) { return; }
+                lock (m_AutoValidTimer) { if (m_Validated) { return; } m_Validated = true; }
 
                 // kill the autovalid timer
                 m_AutoValidTimer.Stop();
@@ -179,6 +191,7 @@ namespace MyWays.Android
             // no-movement state.
             m_AutoValidTimer.Elapsed += delegate(object sender, System.Timers.ElapsedEventArgs e)
             {
+                lock (m_AutoValidTimer) { if (m_Validated) { return; } m_Validated = true; }
                 // kill the autovalid timer
                 m_AutoValidTimer.Stop();
                 m_AutoValidTimer.Enabled = false;
@@ -205,6 +218,13 @@ namespace MyWays.Android
         protected override void OnResume()
         {
             base.OnResume();
+        }
+
+        protected override void OnDestroy()
+        {
+            base.OnDestroy();
+            m_AutoValidTimer.Stop();
+            this.UnbindService(m_LocServiceConnection);
         }
     }
 }

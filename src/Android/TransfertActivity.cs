@@ -25,6 +25,8 @@ namespace MyWays.Android
         public LocalisationServiceBinder LocBinder { get; set; }
         public bool isBound { get; set; }
 
+        private LocServiceConnection m_LocServiceConnection;
+
         #endregion
 
         #region INTERNAL_CLASSES
@@ -51,7 +53,7 @@ namespace MyWays.Android
             }
 
             /// <summary>
-            /// Uses the bound service, so LocBinder must be set before Yes is pressed.
+            /// Uses the bound service; Yes is ignored until LocBinder is set.
             /// </summary>
             protected override Java.Lang.Object DoInBackground(params Java.Lang.Object[] @params)
             {
@@ -71,13 +73,14 @@ namespace MyWays.Android
                 // si on a reussi a transferer on quitte
                 if (m_IsDone)
                 {
+                    m_Progress.Dismiss();
                     m_context.Finish();
                 }
                 else    // sinon on affiche un message
                 {
-                    // On failure the dialog is hidden and Yes stays active. Each press builds a
+                    // On failure the dialog is dismissed and Yes stays active. Each press builds a
                     // new task, since an AsyncTask executes once.
-                    m_Progress.Hide();
+                    m_Progress.Dismiss();
                     // The arguments are red, green, blue, alpha, which gives opaque red.
                     m_context.TxtTitle.SetTextColor(new global::Android.Graphics.Color(255,0,0,255));
                     m_context.TxtTitle.Text = "ECHEC TRANSFERT";
@@ -119,9 +122,9 @@ namespace MyWays.Android
 
             SetContentView(Resource.Layout.Transfert);
 
-            LocServiceConnection sc = new LocServiceConnection(this);
+            m_LocServiceConnection = new LocServiceConnection(this);
             Intent locationServiceIntent = new Intent(this, typeof(LocalisationService));
-            this.BindService(locationServiceIntent, sc, Bind.AutoCreate);
+            this.BindService(locationServiceIntent, m_LocServiceConnection, Bind.AutoCreate);
 
             #region UI_VIEW
 
@@ -134,6 +137,7 @@ namespace MyWays.Android
             {
                 BtnYes.Click += delegate
                 {
+                    if (!isBound) { return; }
                     AsyncTransfert MyTransfert = new AsyncTransfert(this);
                     MyTransfert.Execute();
                 };
@@ -155,6 +159,12 @@ namespace MyWays.Android
         protected override void OnResume()
         {
             base.OnResume();
+        }
+
+        protected override void OnDestroy()
+        {
+            base.OnDestroy();
+            this.UnbindService(m_LocServiceConnection);
         }
 
     }

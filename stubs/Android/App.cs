@@ -148,18 +148,26 @@ namespace Android.App
 		internal string m_Title;
 		internal string m_Message;
 		internal bool m_Shown = true;
+		private Activity m_Activity;
 
 		public static ProgressDialog Show(Context context, string title, string message)
 		{
-			ProgressDialog l_Dialog = new ProgressDialog { m_Title = title, m_Message = message };
-			((Activity)context).m_Dialog = l_Dialog;
+			ProgressDialog l_Dialog = new ProgressDialog { m_Title = title, m_Message = message, m_Activity = (Activity)context };
+			l_Dialog.m_Activity.m_Dialog = l_Dialog;
 			context.m_Device.Print("dialog: " + title + " - " + message);
 			return l_Dialog;
 		}
 
-		public void Hide()
+		/// <summary>
+		/// Takes the dialog off its activity's screen.
+		/// </summary>
+		public void Dismiss()
 		{
 			m_Shown = false;
+			if(m_Activity.m_Dialog == this)
+			{
+				m_Activity.m_Dialog = null;
+			}
 		}
 	}
 }
@@ -209,10 +217,20 @@ namespace Android.Content
 			return true;
 		}
 
+		public void UnbindService(IServiceConnection conn)
+		{
+			m_Device.UnbindService(conn);
+		}
+
 		public Intent RegisterReceiver(BroadcastReceiver receiver, IntentFilter filter)
 		{
 			m_Device.RegisterReceiver(this, receiver, filter);
 			return null;
+		}
+
+		public void UnregisterReceiver(BroadcastReceiver receiver)
+		{
+			m_Device.UnregisterReceiver(receiver);
 		}
 
 		public void SendBroadcast(Intent intent)

@@ -15,6 +15,7 @@ using Android.Content;
 using Android.Locations;
 using Android.OS;
 using Android.Telephony;
+using Android.Telephony.Cdma;
 using Android.Telephony.Gsm;
 using Android.Views;
 using Android.Views.InputMethods;
@@ -39,6 +40,7 @@ namespace Android.Runtime
 		private readonly List<Activity> m_Stack = new List<Activity>();
 		private readonly Dictionary<Type, Service> m_Services = new Dictionary<Type, Service>();
 		private readonly Dictionary<Service, IBinder> m_Binders = new Dictionary<Service, IBinder>();
+		private readonly List<IServiceConnection> m_Connections = new List<IServiceConnection>();
 		private readonly List<Tuple<Context, BroadcastReceiver, IntentFilter>> m_Receivers = new List<Tuple<Context, BroadcastReceiver, IntentFilter>>();
 		private readonly Dictionary<string, SharedPreferences> m_Prefs = new Dictionary<string, SharedPreferences>();
 		private readonly LocationManager m_Location = new LocationManager();
@@ -258,10 +260,11 @@ namespace Android.Runtime
 		/// </summary>
 		internal void BindService(Context i_Context, Intent i_Intent, IServiceConnection i_Connection, Bind i_Flags)
 		{
+			m_Connections.Add(i_Connection);
 			Post(() =>
 			{
 				Activity l_Activity = i_Context as Activity;
-				if((l_Activity != null && l_Activity.m_Finished)
+				if(!m_Connections.Contains(i_Connection) || (l_Activity != null && l_Activity.m_Finished)
 					|| (!m_Services.ContainsKey(i_Intent.m_Component) && (i_Flags & Bind.AutoCreate) == 0))
 				{
 					return;
@@ -277,9 +280,22 @@ namespace Android.Runtime
 			});
 		}
 
+		/// <summary>
+		/// An unbound connection gets no more calls.
+		/// </summary>
+		internal void UnbindService(IServiceConnection i_Connection)
+		{
+			m_Connections.Remove(i_Connection);
+		}
+
 		internal void RegisterReceiver(Context i_Context, BroadcastReceiver i_Receiver, IntentFilter i_Filter)
 		{
 			m_Receivers.Add(Tuple.Create(i_Context, i_Receiver, i_Filter));
+		}
+
+		internal void UnregisterReceiver(BroadcastReceiver i_Receiver)
+		{
+			m_Receivers.RemoveAll(r => r.Item2 == i_Receiver);
 		}
 
 		internal void SendBroadcast(Intent i_Intent)
@@ -289,7 +305,7 @@ namespace Android.Runtime
 				foreach(Tuple<Context, BroadcastReceiver, IntentFilter> l_Registration in m_Receivers.ToArray())
 				{
 					Activity l_Activity = l_Registration.Item1 as Activity;
-					if(l_Registration.Item3.m_Actions.Contains(i_Intent.Action) && (l_Activity == null || !l_Activity.m_Finished))
+					if(m_Receivers.Contains(l_Registration) && l_Registration.Item3.m_Actions.Contains(i_Intent.Action) && (l_Activity == null || !l_Activity.m_Finished))
 					{
 						l_Registration.Item2.OnReceive(l_Registration.Item1, i_Intent);
 					}
@@ -555,6 +571,10 @@ namespace Android.Runtime
 						string[] l_Cell = i_Line.Trim().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
 						m_Telephony.CellLocation = new GsmCellLocation { Lac = int.Parse(l_Cell[2]), Cid = int.Parse(l_Cell[3]) };
 						m_Telephony.NetworkOperator = l_Cell[1];
+						break;
+					case "cdma":
+						m_Telephony.CellLocation = new CdmaCellLocation();
+						m_Telephony.NetworkOperator = l_Words[1];
 						break;
 					case "wait":
 						Thread.Sleep(TimeSpan.FromSeconds(double.Parse(l_Words[1], CultureInfo.InvariantCulture)));

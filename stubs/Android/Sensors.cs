@@ -103,6 +103,16 @@ namespace Android.Telephony
 	}
 }
 
+namespace Android.Telephony.Cdma
+{
+	/// <summary>
+	/// The cell of a CDMA network, which is no GsmCellLocation.
+	/// </summary>
+	public class CdmaCellLocation : Android.Telephony.CellLocation
+	{
+	}
+}
+
 namespace Android.Telephony.Gsm
 {
 	public class GsmCellLocation : Android.Telephony.CellLocation

@@ -1,5 +1,8 @@
 using System;
 using System.IO;
+using System.Net;
+using System.Text;
+using System.Threading;
 using MyWays.Android.WS_MyWays;
 using Xunit;
 
@@ -144,6 +147,11 @@ namespace MyWays.Tests
 				string l_Screen = l_Phone.Screen;
 				Assert.Contains("ETAT : ARRET", l_Screen);
 				Assert.Contains("TxtStatusInfos [TextView] Attente d'une correspondance", l_Screen);
+
+				// Leaving the mode choice with Back applies nothing once its delay has passed.
+				l_Phone.Do("tap BtnChangeToMvt", "tap BtnStartMoveYes", "tap BtnChangeToStop", "tap BtnStopMoveWaitingCorresp", "back", "wait 31",
+					"tap BtnReadMvt", "tap BtnInfosBack");
+				Assert.Contains("ETAT : DEPLACEMENT", l_Phone.Screen);
 			}
 		}
 
@@ -214,6 +222,11 @@ namespace MyWays.Tests
 				Assert.Contains("TxtAboutValueLatitude [TextView] " + 45.5, l_Screen);
 				Assert.Contains("TxtAboutValueLastTransfertDate [TextView] NaN", l_Screen);
 				Assert.Contains("TxtAboutValueLastTransfertStatus [TextView] OK", l_Screen);
+
+				l_Phone.Do("cdma 20801", "tap BtnAboutBack", "tap ButtonAbout");
+				l_Screen = l_Phone.Screen;
+				Assert.Contains("TxtAboutValueMCC [TextView] 208", l_Screen);
+				Assert.Contains("TxtAboutValueCID [TextView] NaN", l_Screen);
 			}
 		}
 
@@ -263,6 +276,30 @@ namespace MyWays.Tests
 				}
 				l_Phone.Do("tap BtnOptions", "tap ButtonAbout");
 				Assert.DoesNotContain("TxtAboutValueLastSuccessTransfertDate [TextView] NaN", l_Phone.Screen);
+
+				// Records added while an upload is under way are kept for the next one.
+				string l_Sent = File.ReadAllText(l_Phone.Server.ArchiveFile("marie"));
+				HttpListener l_Slow = new HttpListener();
+				l_Slow.Prefixes.Add(l_Phone.Server.Url.Replace("/MyWays_WS/MyWaysServices.asmx", "/Slow/"));
+				l_Slow.Start();
+				l_Slow.BeginGetContext(i_Result =>
+				{
+					HttpListenerContext l_Context = l_Slow.EndGetContext(i_Result);
+					new StreamReader(l_Context.Request.InputStream).ReadToEnd();
+					Thread.Sleep(2500);
+					byte[] l_Answer = Encoding.UTF8.GetBytes("<?xml version=\"1.0\"?><soap:Envelope xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\"><soap:Body>"
+						+ "<TRANSFERTResponse xmlns=\"http://tempuri.org/\"><TRANSFERTResult>true</TRANSFERTResult></TRANSFERTResponse></soap:Body></soap:Envelope>");
+					l_Context.Response.ContentType = "text/xml; charset=utf-8";
+					l_Context.Response.OutputStream.Write(l_Answer, 0, l_Answer.Length);
+					l_Context.Response.Close();
+				}, null);
+				l_Phone.Do("tap BtnAboutBack", "tap ButtonParameters", "type EditParamLocPeriod 1", "tap BtnValid", "tap ButtonTransfert");
+				Environment.SetEnvironmentVariable("MYWAYS_WS_URL", l_Phone.Server.Url.Replace("/MyWays_WS/MyWaysServices.asmx", "/Slow/"));
+				l_Phone.Do("tap BtnConfirmationYes");
+				Environment.SetEnvironmentVariable("MYWAYS_WS_URL", l_Phone.Server.Url);
+				l_Slow.Close();
+				l_Phone.Do("tap BtnOptions", "tap ButtonTransfert", "tap BtnConfirmationYes");
+				Assert.StartsWith("LOC;", File.ReadAllText(l_Phone.Server.ArchiveFile("marie")).Substring(l_Sent.Length));
 			}
 		}
 
@@ -286,7 +323,8 @@ namespace MyWays.Tests
 			using(Phone l_Phone = new Phone().LogIn())
 			{
 				l_Phone.Do("tap BtnOptions", "tap ButtonParameters", "type EditParamLocPeriod 1", "tap ToggleParamMvtAlert", "tap BtnValid", "tap ButtonBack");
-				l_Phone.Do("cell 20801 12 345", "wait 2.5");
+				// A CDMA cell, which has no LAC or CID, leaves the tracking running.
+				l_Phone.Do("cdma 20801", "wait 1.5", "cell 20801 12 345", "wait 2.5");
 				Assert.Contains("ETAT : ARRET", l_Phone.Screen);
 				l_Phone.Do("cell 20801 12 346");
 				l_Phone.Until("== StartMvtActivity ==", 3);
