@@ -91,7 +91,7 @@ namespace MyWays.Android
 		
 		/// <summary>
 		/// Stores the binder on the activity; LocBinder stays null until OnServiceConnected runs,
-		/// so handlers that use it assume the bind has completed.
+		/// so handlers that use it do nothing until the bind has completed.
 		/// </summary>
 		class LocServiceConnection : Java.Lang.Object, IServiceConnection
 		{
