@@ -23,7 +23,7 @@ namespace MyWays.Android
 			{
 				switch (intent.Action)
 				{
-					case "MyWays.ACTION_QUIT":
+					case IntentsCatalog.ACTION_QUIT:
 					{
 						// The registering activity receives the broadcast as its context, so only
 						// Finish is needed here.
@@ -55,7 +55,7 @@ namespace MyWays.Android
 			SetContentView (Resource.Layout.DisclaimerMessage);
 
 			IntentFilter l_Filter = new IntentFilter();
-			l_Filter.AddAction("MyWays.ACTION_QUIT");
+			l_Filter.AddAction(IntentsCatalog.ACTION_QUIT);
 			m_Receiver = new ActivityReceiver();
 			RegisterReceiver(m_Receiver, l_Filter);
 		

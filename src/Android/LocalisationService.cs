@@ -641,7 +641,7 @@ namespace MyWays.Android
                         else
                         {
                             this.SwitchToMvt();
-                            this.BroadcastIntent("MyWays.ACTION_MAIN_REFRESH");
+                            this.BroadcastIntent(IntentsCatalog.ACTION_MAIN_REFRESH);
                         }
                     }
                 }
@@ -666,7 +666,7 @@ namespace MyWays.Android
                         else
                         {
                             this.SwitchToNoDep();
-                            this.BroadcastIntent("MyWays.ACTION_MAIN_REFRESH");
+                            this.BroadcastIntent(IntentsCatalog.ACTION_MAIN_REFRESH);
                         }
                     }
                 }
@@ -691,7 +691,7 @@ namespace MyWays.Android
                         else
                         {
                             this.SwitchToMvt();
-                            this.BroadcastIntent("MyWays.ACTION_MAIN_REFRESH");
+                            this.BroadcastIntent(IntentsCatalog.ACTION_MAIN_REFRESH);
                         }
                     }
                 }
@@ -712,7 +712,7 @@ namespace MyWays.Android
                         else
                         {
                             this.SwitchToNoDep();
-                            this.BroadcastIntent("MyWays.ACTION_MAIN_REFRESH");
+                            this.BroadcastIntent(IntentsCatalog.ACTION_MAIN_REFRESH);
                         }
                     }
                 }

@@ -158,7 +158,7 @@ namespace MyWays.Android
 
                 switch (action)
                 {
-                    case "MyWays.ACTION_QUIT":
+                    case IntentsCatalog.ACTION_QUIT:
                         ((Activity)context).Finish();
                         break;
                 }
@@ -179,7 +179,7 @@ namespace MyWays.Android
             // Quit Action
             var filter = new IntentFilter();
             // Broadcasting MyWays.ACTION_QUIT closes this screen.
-            filter.AddAction("MyWays.ACTION_QUIT");
+            filter.AddAction(IntentsCatalog.ACTION_QUIT);
             m_Receiver = new ActivityReceiver();
             RegisterReceiver(m_Receiver, filter);
 

@@ -48,7 +48,7 @@ namespace MyWays.Android
 				
 				switch (intent.Action)
 				{
-					case "MyWays.ACTION_QUIT":
+					case IntentsCatalog.ACTION_QUIT:
 						{
 							// Set before stopping the service and finishing, so anything checking
 							// QuitEnabled sees the quit as deliberate.
@@ -58,7 +58,7 @@ namespace MyWays.Android
 							break;
 						}
 
-					case "MyWays.ACTION_MAIN_REFRESH":
+					case IntentsCatalog.ACTION_MAIN_REFRESH:
 						{
 							l_Activity.Refresh();
 							break;
@@ -138,8 +138,8 @@ namespace MyWays.Android
 			SetContentView (Resource.Layout.MainMenu);
 
 			IntentFilter l_Filter = new IntentFilter();
-			l_Filter.AddAction("MyWays.ACTION_QUIT");
-			l_Filter.AddAction("MyWays.ACTION_MAIN_REFRESH");
+			l_Filter.AddAction(IntentsCatalog.ACTION_QUIT);
+			l_Filter.AddAction(IntentsCatalog.ACTION_MAIN_REFRESH);
 			m_Receiver = new ActivityReceiver();
 			RegisterReceiver(m_Receiver, l_Filter);
 			

@@ -22,7 +22,7 @@ namespace MyWays.Android
 			{
 				switch (intent.Action)
 				{
-					case "MyWays.ACTION_QUIT":
+					case IntentsCatalog.ACTION_QUIT:
 					{
 						var l_Activity = (Activity)context;
 						// Each open screen gets the quit broadcast, so stopping the service here
@@ -56,7 +56,7 @@ namespace MyWays.Android
 			SetContentView(Resource.Layout.Options);
 
 			IntentFilter l_Filter = new IntentFilter();
-			l_Filter.AddAction("MyWays.ACTION_QUIT");
+			l_Filter.AddAction(IntentsCatalog.ACTION_QUIT);
 			m_Receiver = new ActivityReceiver();
 			RegisterReceiver(m_Receiver, l_Filter);
 			
@@ -99,7 +99,7 @@ namespace MyWays.Android
 					// Broadcast rather than local finish so every registered screen and the
 					// service shut down together.
 					Intent l_Intent = new Intent();
-					l_Intent.SetAction("MyWays.ACTION_QUIT");
+					l_Intent.SetAction(IntentsCatalog.ACTION_QUIT);
         			SendBroadcast(l_Intent);
 				};
 			}
