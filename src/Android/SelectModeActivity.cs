@@ -97,7 +97,7 @@ namespace MyWays.Android
                 m_AutoValidTimer.Close();
 
                 // Vibrate
-                Vibrator vib = (Vibrator)GetSystemService("vibrator");
+                Vibrator vib = (Vibrator)GetSystemService(Context.VibratorService);
                 vib.Vibrate(100);
 
                 // The click position indexes References.ModesList, the same list handed to the
