@@ -154,9 +154,7 @@ namespace MyWays.Android
         {
             public override void OnReceive(Context context, Intent intent)
             {
-                String action = intent.Action;
-
-                switch (action)
+                switch (intent.Action)
                 {
                     case IntentsCatalog.ACTION_QUIT:
                         ((Activity)context).Finish();
