@@ -80,36 +80,36 @@ namespace MyWays.Android
                 // Nothing is written before the service has connected and filled the fields.
                 if ( !isBound ) { return; }
 
-                Int32 test;
+                Int32 l_Value;
 
                 // Zero stands for blank or non-numeric text and leaves the stored value alone, so
                 // "" or "abc" changes nothing and a typed 0 can never be saved. Negative numbers
                 // are written as typed.
-                test = ParseIntOrZero(EditParamLocPeriod.Text);
-                if  ( ( test != 0 ) && ( test != LocBinder.Service.Parameters.LocalisationPeriod ) )
-                    LocBinder.Service.Parameters.LocalisationPeriod = test;
+                l_Value = ParseIntOrZero(EditParamLocPeriod.Text);
+                if  ( ( l_Value != 0 ) && ( l_Value != LocBinder.Service.Parameters.LocalisationPeriod ) )
+                    LocBinder.Service.Parameters.LocalisationPeriod = l_Value;
 
                 // Unlike the period above, the remaining fields are assigned whenever they are
                 // nonzero, even if unchanged.
-                test = ParseIntOrZero(EditParamStopSpeedThresold.Text);
-                if ( test != 0 ) 
-                    LocBinder.Service.Parameters.StopSpeedThresold = test;
+                l_Value = ParseIntOrZero(EditParamStopSpeedThresold.Text);
+                if ( l_Value != 0 ) 
+                    LocBinder.Service.Parameters.StopSpeedThresold = l_Value;
 
-                test = ParseIntOrZero(EditParamMvtDephThresold.Text);
-                if (test != 0) 
-                    LocBinder.Service.Parameters.MvtDistanceThresold = test;
+                l_Value = ParseIntOrZero(EditParamMvtDephThresold.Text);
+                if (l_Value != 0) 
+                    LocBinder.Service.Parameters.MvtDistanceThresold = l_Value;
 
-                test = ParseIntOrZero(EditParamTransfertPeriod.Text);
-                if (test != 0) 
-                    LocBinder.Service.Parameters.TransfertPeriod= test;
+                l_Value = ParseIntOrZero(EditParamTransfertPeriod.Text);
+                if (l_Value != 0) 
+                    LocBinder.Service.Parameters.TransfertPeriod= l_Value;
 
-                test = ParseIntOrZero(EditParamNbRetry.Text);
-                if (test != 0) 
-                    LocBinder.Service.Parameters.TransfertNbRetry = test;
+                l_Value = ParseIntOrZero(EditParamNbRetry.Text);
+                if (l_Value != 0) 
+                    LocBinder.Service.Parameters.TransfertNbRetry = l_Value;
 
-                test = ParseIntOrZero(EditParamRetryPeriod.Text);
-                if (test != 0) 
-                    LocBinder.Service.Parameters.TransfertRetryPeriod = test;
+                l_Value = ParseIntOrZero(EditParamRetryPeriod.Text);
+                if (l_Value != 0) 
+                    LocBinder.Service.Parameters.TransfertRetryPeriod = l_Value;
 
                 // The toggles have no "keep current" case, so both are always written.
                 LocBinder.Service.Parameters.AutomaticTransfert = m_TransfertAuto;

@@ -125,8 +125,8 @@ namespace MyWays.Android
             BtnValid = FindViewById<Button>(Resource.Id.BTN_VALID);
             BtnValid.Click += delegate
             {
-                AsyncRegister l_Authent = new AsyncRegister(this, InpLogin.Text, InpBirthYear.Text, InpMail.Text, InpPassword.Text, InpConfirmPassword.Text);
-                l_Authent.Execute();
+                AsyncRegister l_Register = new AsyncRegister(this, InpLogin.Text, InpBirthYear.Text, InpMail.Text, InpPassword.Text, InpConfirmPassword.Text);
+                l_Register.Execute();
             };
 
             BtnCancel = FindViewById<Button>(Resource.Id.BTN_CANCEL);
