@@ -240,7 +240,7 @@ namespace MyWays.Android
                 {
                     try
                     {
-                        WS_MyWays.Services l_ws = new MyWays.Android.WS_MyWays.Services();
+                        WS_MyWays.Services l_ws = new WS_MyWays.Services();
                         m_Result = l_ws.REGISTER(m_Login, m_Password, m_BirthYear, m_Mail);
                     }
                     catch
@@ -270,7 +270,7 @@ namespace MyWays.Android
                 else
                 {
                     m_Progress.Dismiss();
-                    m_context.TxtError.Text = m_Result + "\r\n" + " Veuillez réessayer" + "\r\n"; ;
+                    m_context.TxtError.Text = m_Result + "\r\n" + " Veuillez réessayer" + "\r\n";
                     m_context.TxtError.Visibility = ViewStates.Visible;
                 }
             }
