@@ -69,9 +69,10 @@ namespace MyWays.Android
 
             public void OnServiceConnected(ComponentName name, IBinder service)
             {
-                if (service as LocalisationServiceBinder != null)
+                LocalisationServiceBinder binder = service as LocalisationServiceBinder;
+                if (binder != null)
                 {
-                    m_Activity.LocBinder = (LocalisationServiceBinder)service;
+                    m_Activity.LocBinder = binder;
                     m_Activity.isBound = true;
                     // Fields stay at their layout defaults until the binder arrives and this first
                     // fill runs.

@@ -46,9 +46,10 @@ namespace MyWays.Android
             {
                 // Only a LocalisationServiceBinder is accepted. Any other binder leaves LocBinder
                 // and isBound unchanged.
-                if (service as LocalisationServiceBinder != null)
+                LocalisationServiceBinder binder = service as LocalisationServiceBinder;
+                if (binder != null)
                 {
-                    m_Activity.LocBinder = (LocalisationServiceBinder)service;
+                    m_Activity.LocBinder = binder;
                     m_Activity.isBound = true;
                 }
             }
